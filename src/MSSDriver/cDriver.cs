@@ -712,12 +712,12 @@ namespace MSSDriver
             sStrToReturn = sStrToReturn.Replace("[SYNDATAMDA]", cConversions.sysMSSDateToDateTime(sLastDate).ToString("MM-dd-yyyy"));
             sStrToReturn = sStrToReturn.Replace("[SYNDATAAMD]", cConversions.sysMSSDateToDateTime(sLastDate).ToString("yyyy-MM-dd"));
             sStrToReturn = sStrToReturn.Replace("[SYNDATAANO]", cStrings.sysLeft(sLastDate, 4));
-            sStrToReturn = sStrToReturn.Replace("[SYNDATAMES]", cStrings.sysMiddle(sLastDate, 5, 2));
-            sStrToReturn = sStrToReturn.Replace("[SYNDATADIA]", cStrings.sysRight(sLastTime, 2));
+            sStrToReturn = sStrToReturn.Replace("[SYNDATAMES]", cStrings.sysMiddle(sLastDate, 4, 2));
+            sStrToReturn = sStrToReturn.Replace("[SYNDATADIA]", cStrings.sysRight(sLastDate, 2));
             sStrToReturn = sStrToReturn.Replace("[SYNHORA]", sLastTime);
             sStrToReturn = sStrToReturn.Replace("[SYNHORAHMS]", cConversions.sysMSSTimeFormated(sLastTime, false));
             sStrToReturn = sStrToReturn.Replace("[VENDLASTYEARDASH]", cStrings.sysLeft(sLastDate, 4));
-            sStrToReturn = sStrToReturn.Replace("[VENDLASTMONTHDASH]", cStrings.sysMiddle(sLastDate, 5, 2));
+            sStrToReturn = sStrToReturn.Replace("[VENDLASTMONTHDASH]", cStrings.sysMiddle(sLastDate, 4, 2));
             sStrToReturn = sStrToReturn.Replace("[LASTMYTEAMSYNC]", cStrings.sysLeft(sLastDashYear, 8));
             sStrToReturn = sStrToReturn.Replace("[CLICONTPREF]", cDatabase.pGetParValue("CFGCliContaPref"));
             sStrToReturn = sStrToReturn.Replace("[CLILENCONTPREF]", cDatabase.pGetParValue("CFGCliContaPref").Length.ToString());

@@ -459,7 +459,7 @@ namespace MSSDriver
             }
             else
             {
-                drResult = dtDrvSalesmanSync.Select("VTBLTblID = '" + sTableID + "'");
+                drResult = dtDrvSalesmanSync.Select("VTBLTblID = '" + sTableID + "' AND VTBLVendIdx = " + cStrings.sysQuotedStr(cDatabase.sSalesMan));
                 if (drResult.Length == 0)
                     return false;
                 else if (drResult[0]["VTBLSync"].ToString() == "0")
@@ -568,7 +568,7 @@ namespace MSSDriver
                 DataRow[] drCamposUtilizador = null;
 
                 //loop a detinição de campos e verificar os campos de utilizador
-                drCamposUtilizador = dtDrvSalesmanSync.Select("VTBLTblID = '" + sTable + "' AND VTBLSync = 1");
+                drCamposUtilizador = dtDrvSalesmanSync.Select("VTBLTblID = '" + sTable + "' AND VTBLSync = 1 AND VTBLVendIdx = " + cStrings.sysQuotedStr(cDatabase.sSalesMan));
                 if (drCamposUtilizador.Length > 0)
                     drCamposUtilizador = dtFieldMaps.Select("FMTableID = '" + sTable + "' AND FMNSQL = 11 AND (FMDefValue <> '' AND FMDefValue <> '´´')");
 
@@ -1385,7 +1385,7 @@ namespace MSSDriver
             for (int i = 1; i <= sCount; i++)
             {
                 sRow = cStrings.sysExtractString(sOper, i, '£');
-                sDeleg = int.Parse(cStrings.sysExtractString(sRow, 1, '§'));
+                sDeleg = cConversions.sysStringToInt(cStrings.sysExtractString(sRow, 1, '§'));
 
                 if (nDeleg == sDeleg)
                 {
@@ -1446,7 +1446,7 @@ namespace MSSDriver
                 {
                     sValue = dRow[i].ToString().Trim();
 
-                    if (sFieldRowId == "LOTLOT" || sFieldRowId == "LOTNSR")
+                    if (sFieldRowId == "LOTLOT" || sFieldRowId == "LOTNSR" || sChangeQuote != "1")
                         sValue = sValue.Replace("'", "''");
                     else if (sChangeQuote == "1")
                         sValue = sValue.Replace("'", "`");
@@ -1614,7 +1614,7 @@ namespace MSSDriver
                 else
                 {
                     sValue = sValue.Trim();
-                    if (sFieldRowId == "LOTLOT" || sFieldRowId == "LOTNSR")
+                    if (sFieldRowId == "LOTLOT" || sFieldRowId == "LOTNSR" || sChangeQuote != "1")
                         sValue = sValue.Replace("'", "''");
                     else if (sChangeQuote == "1")
                         sValue = sValue.Replace("'", "`");
@@ -1695,7 +1695,7 @@ namespace MSSDriver
                 {
                     sValue = sValue.Trim();
 
-                    if (sFieldRowId == "LOTLOT" || sFieldRowId == "LOTNSR")
+                    if (sFieldRowId == "LOTLOT" || sFieldRowId == "LOTNSR" || sChangeQuote != "1")
                         sValue = sValue.Replace("'", "''");
                     else if (sChangeQuote == "1")
                         sValue = sValue.Replace("'", "`");

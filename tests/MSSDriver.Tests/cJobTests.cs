@@ -53,7 +53,7 @@ namespace MSSDriver.Tests
         {
             DataRow drSalesman = pSalesman();
             DataRow drTable = pTableDef("CLI", "1, '', '', 'CLI', 0, 0, '', '', '', '', ''");
-            pSync("('V1', 'CLI', 1, 2, '20240315', '102000')");
+            pSync("('V2', 'CLI', 0, 0, '20240315', '102000')", "('V1', 'CLI', 1, 2, '20240315', '102000')");
             pSeed("BOERPUSRTables", "('V1', 'CLI', '#1#3#')");
             cDriver.pLoadSalesmanTables(out sMsg);
 
@@ -117,6 +117,7 @@ namespace MSSDriver.Tests
             pFields("CLI", new[] { "CLICOD,STR,,1", "CLIACL_1,STR,,0" }, "CLI.Cliente");
             pRun("INSERT INTO BOERPFieldMaps VALUES ('1', 3, 'CLI', 11, 2, '´X´')");
             pSync("('V1', 'CLI', 1, 0, '20240315', '102000')");
+            cDatabase.sSalesMan = "V1";
 
             cDriver.pLoadFieldMaps("1", (cDatabase.ERPs)3);
             Assert.Null(cDriver.pGetCamposUtilizadorTable("CLI", out sMsg));
@@ -124,6 +125,9 @@ namespace MSSDriver.Tests
             DataRow[] drUserFields = cDriver.pGetCamposUtilizadorTable("CLI", out sMsg);
             Assert.Single(drUserFields);
             Assert.Equal("CLIACL_1", cDriver.pGetMSSField(drUserFields[0], "CLI"));
+
+            pSync("('V1', 'CLI', 0, 0, '20240315', '102000')", "('V2', 'CLI', 1, 0, '20240315', '102000')");
+            Assert.Null(cDriver.pGetCamposUtilizadorTable("CLI", out sMsg));
         }
 
         [Fact]
@@ -213,6 +217,10 @@ namespace MSSDriver.Tests
             cDriver.pGetGcoOper(2, out sUser, out sPass);
             Assert.Equal("op2/pw2", sUser + "/" + sPass);
             cDriver.pGetGcoOper(3, out sUser, out sPass);
+            Assert.Equal("/", sUser + "/" + sPass);
+
+            pPars();
+            cDriver.pGetGcoOper(1, out sUser, out sPass);
             Assert.Equal("/", sUser + "/" + sPass);
         }
 

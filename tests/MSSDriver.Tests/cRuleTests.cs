@@ -215,11 +215,18 @@ namespace MSSDriver.Tests
         public void InsertValues_fall_back_on_plain_numbers_dates_times_and_quotes()
         {
             pPars();
-            DataView dvFields = pFields("LOT", new[] { "LOTQTD,NUM,,0", "LOTDTA,DAT,,0", "LOTHOR,HOR,,0", "LOTLOT,STR,,0", "LOTOBS,STR,,0" });
+            DataView dvFields = pFields("LOT", new[] { "LOTQTD,NUM,,0", "LOTDTA,DAT,,0", "LOTHOR,HOR,,0", "LOTLOT,STR,,0", "LOTOBS,STR,,1" });
             object[] aRow = { "abc", "20240315xx", "102030xx", "L'1", "O'K" };
             DataTable dtPocData = null;
+            DataTable dtRows = new DataTable();
+            foreach (DataRowView drv in dvFields)
+                dtRows.Columns.Add(drv["FDName"].ToString());
+            string sDelete = "LOTOBS = {0}";
 
-            Assert.Equal("0, '20240315', '102030', 'L''1', 'O'K'", cDriver.pCreateInsertValuesToPDASB(dvFields, "LOT", aRow, null, ref sMsg, false, ref dtPocData, "", false));
+            Assert.Equal("0, '20240315', '102030', 'L''1', 'O''K'", cDriver.pCreateInsertValuesToPDASB(dvFields, "LOT", aRow, null, ref sMsg, false, ref dtPocData, "", false));
+            Assert.Equal("0, '20240315', '102030', 'L''1', 'O''K'", cDriver.pCreateInsertValuesToPDASB(dvFields, "LOT", dtRows.Rows.Add(aRow)));
+            cDriver.pCreateInsertDeleteValuesToPDASB(dvFields, "LOT", aRow, null, ref sMsg, ref sDelete);
+            Assert.Equal("LOTOBS = 'O''K'", sDelete);
         }
 
         [Fact]

@@ -605,9 +605,9 @@ namespace MSSDriver
             string sLastTime;
             pGetLastSync(sTableID, out sLastDate, out sLastTime);
 
-            string sLastDashYear;
-            string sLastDashMonth;
-            pGetLastSync(sTableID, true, out sLastDashYear, out sLastDashMonth);
+            string sLastDashDate;
+            string sLastDashTime;
+            pGetLastSync(sTableID, true, out sLastDashDate, out sLastDashTime);
 
             sStrToReturn = sStrToReturn.Replace("[CLIFACTFIL]", cDatabase.pGetParValue("CFGFactFiliais"));
             sStrToReturn = sStrToReturn.Replace("[CLIFILSEP]", cDatabase.pGetParValue("CFGCliSeparator"));
@@ -650,7 +650,7 @@ namespace MSSDriver
                 }
 
                 string sAssociateSalesmanList = "";
-                string bAssociateOtherSalesmanList = "";
+                string sAssociateOtherSalesmanList = "";
                 char sSeparador = '#';
                 string[] sAssociateSalesman = null;
                 string[] sAssociateOtherSalesman = null;
@@ -658,7 +658,7 @@ namespace MSSDriver
                 if (sStrToReturn.IndexOf("VENDIDASSOCIATE") > 0)
                 {
                     sAssociateSalesmanList = "";
-                    bAssociateOtherSalesmanList = "";
+                    sAssociateOtherSalesmanList = "";
                     sSeparador = '#';
                     sAssociateSalesman = null;
                     sAssociateOtherSalesman = null;
@@ -672,7 +672,7 @@ namespace MSSDriver
                     if (drSalesman != null)
                     {
                         sAssociateSalesmanList = drSalesman["USRAssociados"].ToString();
-                        bAssociateOtherSalesmanList = drSalesman["USROutrosAssociados"].ToString();
+                        sAssociateOtherSalesmanList = drSalesman["USROutrosAssociados"].ToString();
                         sAssociateSalesman = sAssociateSalesmanList.Split(new char[] { sSeparador });
 
                         string sAssociate = "";
@@ -687,7 +687,7 @@ namespace MSSDriver
                                 sValue = sValue + "," + sAssociate;
                             }
                         }
-                        sAssociateOtherSalesman = bAssociateOtherSalesmanList.Split(new char[] { ';' });
+                        sAssociateOtherSalesman = sAssociateOtherSalesmanList.Split(new char[] { ';' });
                         foreach (string sAssoc in sAssociateOtherSalesman)
                         {
                             if (sAssoc != "")
@@ -718,7 +718,7 @@ namespace MSSDriver
             sStrToReturn = sStrToReturn.Replace("[SYNHORAHMS]", cConversions.sysMSSTimeFormated(sLastTime, false));
             sStrToReturn = sStrToReturn.Replace("[VENDLASTYEARDASH]", cStrings.sysLeft(sLastDate, 4));
             sStrToReturn = sStrToReturn.Replace("[VENDLASTMONTHDASH]", cStrings.sysMiddle(sLastDate, 4, 2));
-            sStrToReturn = sStrToReturn.Replace("[LASTMYTEAMSYNC]", cStrings.sysLeft(sLastDashYear, 8));
+            sStrToReturn = sStrToReturn.Replace("[LASTMYTEAMSYNC]", cStrings.sysLeft(sLastDashDate, 8));
             sStrToReturn = sStrToReturn.Replace("[CLICONTPREF]", cDatabase.pGetParValue("CFGCliContaPref"));
             sStrToReturn = sStrToReturn.Replace("[CLILENCONTPREF]", cDatabase.pGetParValue("CFGCliContaPref").Length.ToString());
             sStrToReturn = sStrToReturn.Replace("[CLILENCOD]", cDatabase.pGetParValue("CFGNDigCliNumero"));
@@ -792,14 +792,14 @@ namespace MSSDriver
 
             if (bMyMSS)
             {
-                DataTable dtMyMSST27 = cDatabase.BO_RunQryWithResult("SELECT USMCLI, USMLCE FROM MSUSM WHERE USMUSR = " + cStrings.sysQuotedStr(cDatabase.sUser), out sMsg);
+                DataTable dtMyMSSUser = cDatabase.BO_RunQryWithResult("SELECT USMCLI, USMLCE FROM MSUSM WHERE USMUSR = " + cStrings.sysQuotedStr(cDatabase.sUser), out sMsg);
                 if (sMsg != "")
                     throw new Exception("Erro ao ler os parametros do utilizador do MyMSS!");
 
-                if (dtMyMSST27 != null && dtMyMSST27.Rows.Count > 0)
+                if (dtMyMSSUser != null && dtMyMSSUser.Rows.Count > 0)
                 {
-                    sStrToReturn = sStrToReturn.Replace("[MYMSSCLI]", dtMyMSST27.Rows[0][0].ToString());
-                    sStrToReturn = sStrToReturn.Replace("[MYMSSLCE]", dtMyMSST27.Rows[0][1].ToString());
+                    sStrToReturn = sStrToReturn.Replace("[MYMSSCLI]", dtMyMSSUser.Rows[0][0].ToString());
+                    sStrToReturn = sStrToReturn.Replace("[MYMSSLCE]", dtMyMSSUser.Rows[0][1].ToString());
                 }
             }
 
@@ -1313,9 +1313,9 @@ namespace MSSDriver
 
                 for (int i = 0; i < drValidate.Length; i++)
                 {
-                    DataRow temp = dvFields[i].Row;
+                    DataRow drField = dvFields[i].Row;
 
-                    if (temp[iFieldERPId].ToString().StartsWith("CT"))
+                    if (drField[iFieldERPId].ToString().StartsWith("CT"))
                     {
                         if (!cCountries.sysValidateCountryCode(drValidate[i].ToString().Trim()))
                         {
@@ -1324,7 +1324,7 @@ namespace MSSDriver
                             return false;
                         }
                     }
-                    else if (temp[iFieldRowId].ToString().StartsWith("IVA"))
+                    else if (drField[iFieldRowId].ToString().StartsWith("IVA"))
                     {
                         if (i == 4)
                         {
@@ -1335,9 +1335,9 @@ namespace MSSDriver
                             }
                         }
                     }
-                    else if (temp[iFieldInternalValidate].ToString() != "")
+                    else if (drField[iFieldInternalValidate].ToString() != "")
                     {
-                        if (temp[iFieldInternalValidate].ToString() == "[NOTEMPTY]")
+                        if (drField[iFieldInternalValidate].ToString() == "[NOTEMPTY]")
                         {
                             if (drValidate[i].ToString().Trim() == "")
                             {
@@ -1347,7 +1347,7 @@ namespace MSSDriver
                         }
                         else
                         {
-                            if (temp[iFieldInternalValidate].ToString().IndexOf(";" + drValidate[i].ToString().Trim() + ";") < 0)
+                            if (drField[iFieldInternalValidate].ToString().IndexOf(";" + drValidate[i].ToString().Trim() + ";") < 0)
                             {
                                 if (sColsError != "") sColsError = sColsError + ",";
                                 sColsError = sColsError + i.ToString();
@@ -1377,17 +1377,17 @@ namespace MSSDriver
         {
             string sOper = cDatabase.pGetParValue("CFGOperadoresGCO");
 
-            int sCount = cStrings.sysStringCount(sOper, "£") + 1;
+            int iCount = cStrings.sysStringCount(sOper, "£") + 1;
 
-            int sDeleg = 0;
+            int iDeleg = 0;
             string sRow;
 
-            for (int i = 1; i <= sCount; i++)
+            for (int i = 1; i <= iCount; i++)
             {
                 sRow = cStrings.sysExtractString(sOper, i, '£');
-                sDeleg = cConversions.sysStringToInt(cStrings.sysExtractString(sRow, 1, '§'));
+                iDeleg = cConversions.sysStringToInt(cStrings.sysExtractString(sRow, 1, '§'));
 
-                if (nDeleg == sDeleg)
+                if (nDeleg == iDeleg)
                 {
                     sUser = cStrings.sysExtractString(sRow, 2, '§');
                     sPass = cStrings.sysExtractString(sRow, 3, '§');
@@ -1488,11 +1488,11 @@ namespace MSSDriver
 
             for (int i = 0; i < dRow.Count(); i++)
             {
-                DataRow temp = dvFields[i].Row;
+                DataRow drField = dvFields[i].Row;
 
-                sColTypeErp = temp[iFieldERPId].ToString();
-                sColInternalValidate = temp[iFieldInternalValidate].ToString();
-                sFieldRowId = temp[iFieldRowId].ToString();
+                sColTypeErp = drField[iFieldERPId].ToString();
+                sColInternalValidate = drField[iFieldInternalValidate].ToString();
+                sFieldRowId = drField[iFieldRowId].ToString();
 
                 if (sColTypeErp.Substring(0, 2) == "CT")
                 {

@@ -140,7 +140,6 @@ namespace MSSDriver
         {
             sMsg = "";
 
-            string sSyncDate = cStrings.sysLeft(sLogStamp, 8);
             string sSyncYear = cStrings.sysLeft(sLogStamp, 4);
             string sSyncMonth = sLogStamp.Substring(4, 2);
             string sSyncTime = sLogStamp.Substring(8, 6);
@@ -156,8 +155,6 @@ namespace MSSDriver
             sMsg = "";
 
             string sSyncDate = cStrings.sysLeft(sLogStamp, 8);
-            string sSyncYear = cStrings.sysLeft(sLogStamp, 4);
-            string sSyncMonth = sLogStamp.Substring(4, 2);
             string sSyncTime = sLogStamp.Substring(8, 6);
 
             string sQry = "UPDATE BOERPUSRSync SET VTBLLastSyncDate = " + cStrings.sysQuotedStr(sSyncDate) + ", VTBLLastSyncTime = " + cStrings.sysQuotedStr(sSyncTime) + " WHERE VTBLVendIdx = 'MSS*TBL*EST'";
@@ -297,7 +294,6 @@ namespace MSSDriver
         {
             sMsg = "";
 
-            string sIcon = "";
             int iIcon = 0;
 
             sLogDetail = cStrings.sysDuplicateSingleQuote(sLogDetail);
@@ -336,12 +332,7 @@ namespace MSSDriver
             sMsg = "";
 
             string sIcon = "";
-            string sQry = "";
-
-            if (iStatus == cDatabase.LogStatus.InformationPartial)
-                sQry = "INSERT INTO BOERPUSRLogs(USRLVendIdx,USRLStamp,USRLType,USRLStatus) VALUES (";
-            else
-                sQry = "INSERT INTO BOERPUSRLogs(USRLVendIdx,USRLStamp,USRLType,USRLStatus) VALUES (";
+            string sQry = "INSERT INTO BOERPUSRLogs(USRLVendIdx,USRLStamp,USRLType,USRLStatus) VALUES (";
             sQry = sQry + cStrings.sysQuotedStr(cDatabase.sUser) + ", ";
             sQry = sQry + cStrings.sysQuotedStr(sLogStamp) + ", ";
             sQry = sQry + ((int)iLogType) + ", ";
@@ -657,12 +648,6 @@ namespace MSSDriver
                 string sValue;
                 if (sStrToReturn.IndexOf("VENDIDASSOCIATE") > 0)
                 {
-                    sAssociateSalesmanList = "";
-                    sAssociateOtherSalesmanList = "";
-                    sSeparador = '#';
-                    sAssociateSalesman = null;
-                    sAssociateOtherSalesman = null;
-
                     //Replace do vendId
                     sValue = cDatabase.sSalesMan;
                     //Tem que ter aspas.... caso isto seja guardado na MSIVD as strings de caracteres é que vao ser ID dos vendedores
@@ -868,7 +853,7 @@ namespace MSSDriver
                             sValue = "";
 
                         sRowField = drv.Row[iFieldErpID].ToString();
-                        if (sValue.ToString() != "")
+                        if (sValue != "")
                         {
                             if (sValue.IndexOf(cStrings.sMSSSEPACL) > 0)
                             {
@@ -1179,10 +1164,7 @@ namespace MSSDriver
 
         public static bool pValidateRow(DataView dvFields, DataRow drValidate, out int iColError)
         {
-            OdbcDataReader odbcdrValidate = null;
-            DataTable dttable = null;
-
-            return pValidateRow(dvFields, drValidate, odbcdrValidate, dttable, out iColError);
+            return pValidateRow(dvFields, drValidate, null, null, out iColError);
         }
 
         public static bool pValidateRow(DataView dvFields, DataRow drValidate, OdbcDataReader odbcdrValidate, DataTable dttable, out int iColError)
@@ -1501,7 +1483,7 @@ namespace MSSDriver
                         sMSG = "Erro a validar a coluna " + i.ToString();
                     }
                 }
-                else if (sColInternalValidate.ToString() != "")
+                else if (sColInternalValidate != "")
                 {
                     if (sColInternalValidate.IndexOf(";" + dRow[i].ToString().Trim() + ";") < 0)
                     {
@@ -1725,13 +1707,9 @@ namespace MSSDriver
         public static string pGetBOConfigValue(string sGroup, string sParName)
         {
             DataRow[] drConfigs = dtBOConfigs.Select("CFGGRP = '" + sGroup + "' AND CFGPAR = '" + sParName + "'");
-            DataRow drConfig = null;
 
             if (drConfigs.Length > 0)
-            {
-                drConfig = drConfigs[0];
-                return drConfig["CFGVAL"].ToString();
-            }
+                return drConfigs[0]["CFGVAL"].ToString();
             else
                 return "";
         }

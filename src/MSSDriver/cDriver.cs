@@ -1094,7 +1094,7 @@ namespace MSSDriver
 
                 foreach (string sAssoc in sListAssocs)
                 {
-                    if (sAssoc != "#" || sAssoc != "")
+                    if (sAssoc != "#" && sAssoc != "")
                     {
                         if (sFilterAssoc != "")
                             sFilterAssoc += " OR ";

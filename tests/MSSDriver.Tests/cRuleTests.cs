@@ -108,6 +108,8 @@ namespace MSSDriver.Tests
 
             Assert.EndsWith(" WHERE (CLI.Vendedor = 'V1' OR CLI.Vendedor = '0' OR CLI.Vendedor = 'V2' OR CLI.Vendedor = 'V3' OR CLI.Vendedor = 'V4' OR CLI.Vendedor = 'V5')",
                 pSelect(pSalesman("#V2##V3#", "V4;V5", 0, 1), "1, '', '', 'CLI', 0, 0, '', '', '', 'CLI.Vendedor', ''"));
+            Assert.EndsWith(" WHERE (CLI.Vendedor = 'V1' OR CLI.Vendedor = 'V2')",
+                pSelect(pSalesman("#V2##"), "1, '', '', 'CLI', 0, 0, '', '', '', 'CLI.Vendedor', ''"));
         }
 
         [Fact]
